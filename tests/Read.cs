@@ -1,0 +1,29 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The engine's stand-in holds one scene at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>What the tests read from the scene.</summary>
+static class Read
+{
+	public static Vector3 Facing(Transform t) => t.rotation * Vector3.forward;
+
+	public static float Yaw(Transform t) => (float)(Math.Atan2(Facing(t).x, Facing(t).z) * 180.0 / Math.PI);
+
+	public static Transform Camera(GameObject player) => player.transform.Find("Camera");
+
+	public static Vector3 Velocity(GameObject player) => player.GetComponent<Rigidbody>().velocity;
+
+	public static Vector3 RifleInCamera(DemoScene scene)
+	{
+		Transform camera = Camera(scene.sniper);
+		return Quaternion.Inverse(camera.rotation) * (scene.rifle.transform.position - camera.position);
+	}
+
+	public static bool Shown(DemoScene scene, params string[] path) => scene.Part(scene.sniper, path).gameObject.activeSelf;
+
+	public static string[] Sounds() => Engine.objects.Select(o => o.GetComponent<AudioSource>()).Where(s => s).Select(s => s.clip.name).ToArray();
+}
