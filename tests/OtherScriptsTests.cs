@@ -30,11 +30,17 @@ public class OtherScriptsTests
 	[Fact]
 	public void SimpleLookYawsTheBodyAndPitchesTheCamera()
 	{
+		AssertSimpleLook(scene.simple);
+	}
+
+	/// <summary>10 frames of turning: 1 degree a frame each way, the camera 4.4 above the body.</summary>
+	void AssertSimpleLook(GameObject player)
+	{
 		scene.Play("10 TurnX=1 TurnY=-1");
-		Transform camera = Read.Camera(scene.simple);
-		Assert.Equal(10.0f, Read.Yaw(scene.simple.transform), 0.01f);
+		Transform camera = Read.Camera(player);
+		Assert.Equal(10.0f, Read.Yaw(player.transform), 0.01f);
 		Assert.Equal(-Mathf.Sin(10.0f * Mathf.Deg2Rad), Read.Facing(camera).y, 0.001f);
-		Assert.Equal(4.4f, camera.position.y - scene.simple.transform.position.y, 0.001f);
+		Assert.Equal(4.4f, camera.position.y - player.transform.position.y, 0.001f);
 		Assert.True(Screen.lockCursor);
 	}
 
@@ -52,10 +58,6 @@ public class OtherScriptsTests
 	[Fact]
 	public void LookoutLookYawsTheBodyAndPitchesTheCamera()
 	{
-		scene.Play("10 TurnX=1 TurnY=-1");
-		Transform camera = Read.Camera(scene.lookout);
-		Assert.Equal(10.0f, Read.Yaw(scene.lookout.transform), 0.01f);
-		Assert.Equal(-Mathf.Sin(10.0f * Mathf.Deg2Rad), Read.Facing(camera).y, 0.001f);
-		Assert.Equal(4.4f, camera.position.y - scene.lookout.transform.position.y, 0.001f);
+		AssertSimpleLook(scene.lookout);
 	}
 }

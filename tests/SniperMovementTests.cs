@@ -11,6 +11,15 @@ public class SniperMovementTests
 
 	bool Kinematic => scene.sniper.GetComponent<Rigidbody>().isKinematic;
 
+	/// <summary>Walks sideways to a wall of the level, up to its face, and jumps at it holding
+	/// Vertical.</summary>
+	void JumpAtWall(string sideways)
+	{
+		scene.Play(sideways);
+		scene.Play("60 MoveX=-1");
+		scene.Play("30 MoveX=-1 Vertical=1");
+	}
+
 	[Fact]
 	public void LookYawsTheBodyPitchesTheCameraWithinLimitsAndFadesUnusedTurns()
 	{
@@ -87,9 +96,7 @@ public class SniperMovementTests
 	[Fact]
 	public void LedgeGrabHangsThenClimbsOntoTheTop()
 	{
-		scene.Play("60 MoveY=1");
-		scene.Play("60 MoveX=-1");
-		scene.Play("30 MoveX=-1 Vertical=1");
+		JumpAtWall("60 MoveY=1");
 		Assert.True(Kinematic);
 		Assert.Equal(8.0f, Read.Camera(scene.sniper).position.y, 0.01f);
 		Assert.Equal(6.0f - 1.2f, Feet.z, 0.01f);
@@ -105,9 +112,7 @@ public class SniperMovementTests
 	[Fact]
 	public void StepIsClimbedAtOnce()
 	{
-		scene.Play("120 MoveY=1");
-		scene.Play("60 MoveX=-1");
-		scene.Play("30 MoveX=-1 Vertical=1");
+		JumpAtWall("120 MoveY=1");
 		Assert.Equal(2.0f, Feet.y, 0.01f);
 		Assert.InRange(Feet.z, 6.0f, 10.0f);
 	}
@@ -115,9 +120,7 @@ public class SniperMovementTests
 	[Fact]
 	public void LedgeUnderALowCeilingHangsWithoutClimbingAndDropsOnCrouch()
 	{
-		scene.Play("60 MoveY=-1");
-		scene.Play("60 MoveX=-1");
-		scene.Play("30 MoveX=-1 Vertical=1");
+		JumpAtWall("60 MoveY=-1");
 		scene.Play("10");
 		scene.Play("30 Vertical=1");
 		Assert.True(Kinematic);
