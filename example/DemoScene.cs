@@ -101,22 +101,31 @@ public class DemoScene
 		}
 	}
 
+	/// <summary>The rifle's position in the sniper camera's space.</summary>
+	public Vector3 RifleInCamera()
+	{
+		Transform camera = Part(sniper, "Camera");
+		return Quaternion.Inverse(camera.rotation) * (rifle.transform.position - camera.position);
+	}
+
+	/// <summary>The clips of the sound objects in the scene.</summary>
+	public static string[] Sounds() => Engine.objects.Select(o => o.GetComponent<AudioSource>()).Where(s => s).Select(s => s.clip.name).ToArray();
+
 	/// <summary>What the scripts have done, read from the scene.</summary>
 	public string Report()
 	{
 		Transform camera = Part(sniper, "Camera"), model = Part(sniper, "Rifle", "model");
 		Transform simpleCamera = Part(simple, "Camera");
 		string enemies = string.Join(", ", Engine.objects.Where(o => o.GetComponent<SniperEnemy>()).Select(o => o.name + " glint " + F(o.transform.Find("ScopeLight").light.intensity)));
-		string sounds = string.Join(", ", Engine.objects.Select(o => o.GetComponent<AudioSource>()).Where(s => s).Select(s => s.clip.name));
 		int blood = Engine.objects.Count(o => o.name == rifle.m_fxBloodEffect.name + "(Clone)");
 		return string.Join(System.Environment.NewLine,
 			$"time {F(Time.time)}",
 			$"sniper feet {sniper.transform.position} velocity {sniper.GetComponent<Rigidbody>().velocity} kinematic {sniper.GetComponent<Rigidbody>().isKinematic}",
 			$"  camera {camera.position} facing {camera.rotation * Vector3.forward} fov {F(camera.GetComponent<Camera>().fieldOfView)}",
-			$"  rifle in camera space {Quaternion.Inverse(camera.rotation) * (rifle.transform.position - camera.position)} scope {Part(sniper, "Rifle", "scope").gameObject.activeSelf} model {model.gameObject.activeSelf} bolt z {Part(sniper, "Rifle", "model", "bolt").localPosition.z:F3} cartridge {(bullet.parent == model ? "held" : "ejected")}",
+			$"  rifle in camera space {RifleInCamera()} scope {Part(sniper, "Rifle", "scope").gameObject.activeSelf} model {model.gameObject.activeSelf} bolt z {Part(sniper, "Rifle", "model", "bolt").localPosition.z:F3} cartridge {(bullet.parent == model ? "held" : "ejected")}",
 			$"simple feet {simple.transform.position} velocity {simple.GetComponent<Rigidbody>().velocity} camera {simpleCamera.position} facing {simpleCamera.rotation * Vector3.forward}",
 			$"lookout facing {Part(lookout, "Camera").rotation * Vector3.forward}",
-			$"enemies [{enemies}] sounds [{sounds}] blood effects {blood} cursor locked {Screen.lockCursor}");
+			$"enemies [{enemies}] sounds [{string.Join(", ", Sounds())}] blood effects {blood} cursor locked {Screen.lockCursor}");
 	}
 
 	static string F(float value) => value.ToString("F2", CultureInfo.InvariantCulture);

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -17,13 +16,5 @@ static class Read
 
 	public static Vector3 Velocity(GameObject player) => player.GetComponent<Rigidbody>().velocity;
 
-	public static Vector3 RifleInCamera(DemoScene scene)
-	{
-		Transform camera = Camera(scene.sniper);
-		return Quaternion.Inverse(camera.rotation) * (scene.rifle.transform.position - camera.position);
-	}
-
 	public static bool Shown(DemoScene scene, params string[] path) => scene.Part(scene.sniper, path).gameObject.activeSelf;
-
-	public static string[] Sounds() => Engine.objects.Select(o => o.GetComponent<AudioSource>()).Where(s => s).Select(s => s.clip.name).ToArray();
 }

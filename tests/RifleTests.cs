@@ -35,7 +35,7 @@ public class RifleTests
 		scene.Play("40");
 		Assert.False(Read.Shown(scene, "Rifle", "scope"));
 		Assert.True(Read.Shown(scene, "Rifle", "model"));
-		Assert.Equal(1.7f, Read.RifleInCamera(scene).z, 0.05f);
+		Assert.Equal(1.7f, scene.RifleInCamera().z, 0.05f);
 	}
 
 	[Fact]
@@ -45,12 +45,12 @@ public class RifleTests
 		scene.Play("60 MoveX=-1");
 		scene.Play("10 Aim=1");
 		scene.Play("30");
-		Assert.True(Read.RifleInCamera(scene).z < 1.2f);
+		Assert.True(scene.RifleInCamera().z < 1.2f);
 
 		scene.Play("30 MoveX=1");
 		scene.Play("10 Aim=1");
 		scene.Play("30");
-		Assert.Equal(1.7f, Read.RifleInCamera(scene).z, 0.05f);
+		Assert.Equal(1.7f, scene.RifleInCamera().z, 0.05f);
 	}
 
 	[Fact]
@@ -61,7 +61,7 @@ public class RifleTests
 		Assert.Equal(0, Enemies);
 		GameObject blood = Assert.Single(BloodEffects);
 		Assert.Equal(39.0f, blood.transform.position.z, 0.01f);
-		Assert.Equal(new[] { "GunFire" }, Read.Sounds());
+		Assert.Equal(new[] { "GunFire" }, DemoScene.Sounds());
 
 		scene.Play("10 Aim=1");
 		Assert.True(Read.Facing(Read.Camera(scene.sniper)).y > 0.05f);
@@ -75,7 +75,7 @@ public class RifleTests
 		scene.Play("1 Aim=1 Fire=1");
 		Assert.Equal(1, Enemies);
 		Assert.Empty(BloodEffects);
-		Assert.Equal(new[] { "GunFire" }, Read.Sounds());
+		Assert.Equal(new[] { "GunFire" }, DemoScene.Sounds());
 	}
 
 	[Fact]
@@ -96,7 +96,7 @@ public class RifleTests
 
 		scene.Play("30 Aim=1 TurnX=2");
 		Assert.Equal(0.631f, BoltZ, 0.001f);
-		Assert.Contains("BoltOpen", Read.Sounds());
+		Assert.Contains("BoltOpen", DemoScene.Sounds());
 		Assert.Null(scene.bullet.parent);
 		float bulletY = scene.bullet.position.y;
 		scene.Play("30 Aim=1");
@@ -104,7 +104,7 @@ public class RifleTests
 
 		scene.Play("30 Aim=1 TurnX=-2");
 		Assert.Equal(0.249f, BoltZ, 0.001f);
-		Assert.Contains("BoltClose", Read.Sounds());
+		Assert.Contains("BoltClose", DemoScene.Sounds());
 		scene.Play("60 Aim=1");
 		Assert.True(Read.Shown(scene, "Rifle", "scope"));
 	}
@@ -115,9 +115,9 @@ public class RifleTests
 		scene.Play("60 Aim=1");
 		scene.Play("1 Aim=1 Fire=1");
 		scene.Play("55");
-		Assert.Equal(new[] { "GunFire" }, Read.Sounds());
+		Assert.Equal(new[] { "GunFire" }, DemoScene.Sounds());
 		scene.Play("5");
-		Assert.Empty(Read.Sounds());
+		Assert.Empty(DemoScene.Sounds());
 
 		// Without an AudioSource only the component goes.
 		GameObject silent = new GameObject("Silent");

@@ -58,7 +58,7 @@ public class SniperMovementTests
 		scene.Play("10 MoveX=1 Speed=1");
 		scene.Play("30 MoveX=1");
 		Assert.Equal(-16.0f, Read.Velocity(scene.sniper).z, 0.01f);
-		Assert.True(Read.RifleInCamera(scene).y < -0.9f);
+		Assert.True(scene.RifleInCamera().y < -0.9f);
 
 		scene.Play("3 MoveX=1 Vertical=1");
 		Assert.True(Feet.y > 0.0f && Read.Velocity(scene.sniper).y > 9.0f);
