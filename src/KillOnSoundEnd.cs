@@ -19,8 +19,9 @@ public class KillOnSoundEnd : MonoBehaviour
 	/// </summary>
 	void Update ()
 	{
-		// Removes the whole sound object once playback stops.
-		if (!audio.isPlaying)
+		// Removes the whole sound object once playback stops; Start's Destroy(this) waits for the frame's
+		// end, so an object without an AudioSource can still get this call.
+		if (audio && !audio.isPlaying)
 		{
 			Destroy(this.gameObject);
 		}
