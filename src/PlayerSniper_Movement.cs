@@ -125,16 +125,16 @@ public partial class PlayerSniper_Movement : MonoBehaviour
 		// move.
 		m_moveInput.y = Input.GetAxis("Vertical");
 
-		float jmpinp = Input.GetAxis("Speed");
+		float speedInput = Input.GetAxis("Speed");
 		// Sprint flips on each rising edge above 0.5.
-		if(jmpinp > 0.5f && m_buttonInput.x < 0.5f) {
+		if(speedInput > 0.5f && m_buttonInput.x < 0.5f) {
 			if(m_buttonInput_Toggle.x < 0.5f) {
 				m_buttonInput_Toggle.x = 1.0f;
 			} else {
 				m_buttonInput_Toggle.x = 0.0f;
 			}
 		}
-		m_buttonInput.x = jmpinp;
+		m_buttonInput.x = speedInput;
 
 		// Sprint is cleared when there is no move input, when hanging kinematically, or when speed
 		// drops below 1.

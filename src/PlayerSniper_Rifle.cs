@@ -385,13 +385,13 @@ public class PlayerSniper_Rifle : MonoBehaviour
 			// following the weapon; localPosition then acts as a world position.
 			m_bullet.parent = null;
 			m_spinBulletTime += Time.deltaTime;
-			Vector3 bulletfff = m_bullet.localPosition;
-			bulletfff += m_bullet.rotation*Vector3.right*Time.deltaTime*1.7f;
+			Vector3 bullet_position = m_bullet.localPosition;
+			bullet_position += m_bullet.rotation*Vector3.right*Time.deltaTime*1.7f;
 			// Vertical step per frame is 0.5t - 2.24t² (t = seconds spinning), so the cartridge
 			// rises briefly and then falls ever faster. At t = 0.1 it moves up 0.0276; the step
 			// turns negative after t ≈ 0.223 s.
-			bulletfff.y += (0.5f*m_spinBulletTime-2.24f*m_spinBulletTime*m_spinBulletTime);
-			m_bullet.localPosition = bulletfff;
+			bullet_position.y += (0.5f*m_spinBulletTime-2.24f*m_spinBulletTime*m_spinBulletTime);
+			m_bullet.localPosition = bullet_position;
 			m_bullet.localRotation *= Quaternion.Euler(m_spinBulletAmount*Time.deltaTime,0,0);
 		}
 		else
