@@ -255,7 +255,7 @@ public partial class PlayerSniper_Movement : MonoBehaviour
 			o_groundDistance = hitResult.distance;
 			o_groundNormal = hitResult.normal;
 			
-			if(hitResult.distance > 0.120000005f) {
+			if(hitResult.distance > 0.1f + 0.02f) {
 				return false;
 			}
 			
@@ -403,7 +403,7 @@ public partial class PlayerSniper_Movement : MonoBehaviour
 			
 			rigidbody.velocity = rigidVelocity;
 
-			m_head_fov = m_groundHitSpeed * 0.180000f;
+			m_head_fov = m_groundHitSpeed * 0.18f;
 			
 			nextState = new StateDelegate(Movestate_Fall);
 			return;
