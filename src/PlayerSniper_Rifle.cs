@@ -247,7 +247,7 @@ public class PlayerSniper_Rifle : MonoBehaviour
 						if(Physics.Raycast(m_camera.position, m_camera.rotation*Vector3.forward, out hit, 1000, 1024))
 						{
 							// Instantiate blood effect
-							GameObject fx = (GameObject)Instantiate(m_fxBloodEffect, hit.point, Quaternion.FromToRotation(Vector3.forward, hit.normal));
+							Instantiate(m_fxBloodEffect, hit.point, Quaternion.FromToRotation(Vector3.forward, hit.normal));
 						
 							// Check person
 							if (hit.transform)
